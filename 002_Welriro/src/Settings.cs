@@ -55,7 +55,7 @@ namespace Welriro
 
 		public void Save()
 		{
-			string path = Path.Combine( Path.GetDirectoryName( Assembly.GetExecutingAssembly().GetName().CodeBase ), "Settings.ini" );
+			string path = Path.Combine( Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location ), "Settings.ini" );
 
 			// FileMode.Create truncates the file, so it holds exactly the current entries.
 			FileStream fs = new FileStream( path, FileMode.Create );
@@ -72,7 +72,7 @@ namespace Welriro
 
 		public void Load()
 		{
-			string path = Path.Combine( Path.GetDirectoryName( Assembly.GetExecutingAssembly().GetName().CodeBase ), "Settings.ini" );
+			string path = Path.Combine( Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location ), "Settings.ini" );
 
 			// If there is no file, the current entries are kept rather than cleared.
 			if ( !File.Exists( path ) )

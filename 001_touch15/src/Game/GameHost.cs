@@ -266,6 +266,7 @@ namespace touch15.Game
 					}
 				}
 				_movingPoint = null;
+				this.Invalidate();
 			}
 		}
 
