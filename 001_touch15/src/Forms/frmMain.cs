@@ -4,19 +4,27 @@ using System.Text;
 using System.Windows.Forms;
 
 using touch15.Game;
+using Welriro;
+using Welriro.Advertising;
 
 namespace touch15.Forms
 {
 	/// <summary>
-	/// The main window: the board, the turns and time under it, and the menu.
+	/// The main window: the board, the turns and time under it, the ad panel, and the menu.
 	/// </summary>
 	public class frmMain: Form
 	{
 		//Moves made by Mix to shuffle a new game
 		private const int MixTurns = 1000;
 
+		//The game's ids at the ad server and the address service
+		private const string AdAppId = "touch15";
+		private const int ProductId = 15;
+
 		private GameHost _gameHost;
 		private Label _lblState;
+		private AdPanel _adPanel;
+		private bool _textBannerNext;
 		private Timer _timer;
 		private int _turns;
 		private int _seconds;
@@ -27,7 +35,7 @@ namespace touch15.Forms
 			FormBorderStyle = FormBorderStyle.FixedSingle;
 			MaximizeBox = false;
 			Menu = new MainMenu();
-			Menu.MenuItems.Add("New game", delegate { NewGame(); });
+			Menu.MenuItems.Add("New game", delegate { NewGame(); RequestBanner(); });
 			Menu.MenuItems.Add("Scores", delegate { ShowScores(); });
 			Menu.MenuItems.Add("Exit", delegate { Close(); });
 			_timer = new Timer();
@@ -53,11 +61,58 @@ namespace touch15.Forms
 			_lblState = new Label();
 			_lblState.Bounds = new Rectangle(0, width, width, (int)(16 * Program.DpiFactor));
 			_lblState.TextAlign = ContentAlignment.MiddleCenter;
+			_adPanel = new AdPanel();
+			_adPanel.Bounds = new Rectangle(0, _lblState.Bottom, width, (int)(80 * Program.DpiFactor));
 			// The board is added only once InitBoard has filled it.
 			NewGame();
 			Controls.Add(_gameHost);
 			Controls.Add(_lblState);
-			ClientSize = new Size(width, (int)(336 * Program.DpiFactor));
+			Controls.Add(_adPanel);
+			ClientSize = new Size(width, _adPanel.Bottom);
+			// The first banner is asked for once the address is known.
+			Advertising.AppId = AdAppId;
+			Advertising.ImageBannerReceived += new EventHandler<AdvertisingImageEventArgs>(Advertising_ImageBannerReceived);
+			Advertising.TextBannerReceived += new EventHandler<AdvertisingTextEventArgs>(Advertising_TextBannerReceived);
+			Util.IpUpdated += new EventHandler<IpUpdatedEventArgs>(Util_IpUpdated);
+			Util.RequestIp(ProductId);
+		}
+
+		protected override void OnClosed(EventArgs e)
+		{
+			Advertising.ImageBannerReceived -= new EventHandler<AdvertisingImageEventArgs>(Advertising_ImageBannerReceived);
+			Advertising.TextBannerReceived -= new EventHandler<AdvertisingTextEventArgs>(Advertising_TextBannerReceived);
+			Util.IpUpdated -= new EventHandler<IpUpdatedEventArgs>(Util_IpUpdated);
+			base.OnClosed(e);
+		}
+
+		//Image and text banners in turn
+		private void RequestBanner()
+		{
+			if(_textBannerNext)
+			{
+				Advertising.GetTextBannerAsync();
+			}
+			else
+			{
+				Advertising.GetImageBannerAsync();
+			}
+			_textBannerNext = !_textBannerNext;
+		}
+
+		//The events below come on the threads of the web requests.
+		private void Util_IpUpdated(object sender, IpUpdatedEventArgs e)
+		{
+			BeginInvoke(new MethodInvoker(RequestBanner));
+		}
+
+		private void Advertising_ImageBannerReceived(object sender, AdvertisingImageEventArgs e)
+		{
+			Invoke(new ShowImageBannerDelegate(_adPanel.ShowBanner), e.Banner);
+		}
+
+		private void Advertising_TextBannerReceived(object sender, AdvertisingTextEventArgs e)
+		{
+			Invoke(new ShowTextBannerDelegate(_adPanel.ShowBanner), e.Banner);
 		}
 
 		private void NewGame()
