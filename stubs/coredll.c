@@ -1,6 +1,6 @@
 /*
  * Stand-in for coredll.dll, the system library of the Windows Mobile device, built as
- * libcoredll.so so that Mono finds it for [DllImport("coredll.dll")]. It holds only the four
+ * libcoredll.so so that Mono finds it for [DllImport("coredll.dll")]. It holds only the six
  * functions Welriro.Util calls. Under Mono an HDC from Graphics.GetHdc is libgdiplus' graphics
  * pointer and Font.ToHfont gives libgdiplus' font pointer, so text is measured by libgdiplus.
  * Mono passes strings as UTF-8.
@@ -48,6 +48,19 @@ void *GetDC(void *hwnd)
 	if (graphics == NULL && GdipCreateBitmapFromScan0(1, 1, 0, PixelFormat32bppARGB, NULL, &bitmap) == 0)
 		GdipGetImageGraphicsContext(bitmap, &graphics);
 	return graphics;
+}
+
+/* The one DC lives as long as the process, so there is nothing to free. */
+int ReleaseDC(void *hwnd, void *hdc)
+{
+	return hdc != NULL;
+}
+
+/* A font handle from Font.ToHfont under Mono is the Font's own libgdiplus font, which the Font
+ * frees; the stand-in makes no objects of its own. */
+int DeleteObject(void *object)
+{
+	return object != NULL;
 }
 
 void *SelectObject(void *hdc, void *object)

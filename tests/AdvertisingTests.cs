@@ -47,27 +47,35 @@ namespace touch15.Tests
 		[Fact]
 		public void ATextBannerArrivesWithItsHeadlineBodyAndLink()
 		{
-			TextBanner banner = Receive<AdvertisingTextEventArgs>(h => Advertising.TextBannerReceived += h,
-				h => Advertising.TextBannerReceived -= h, Advertising.GetTextBannerAsync, 10000).Banner;
-			Assert.NotEmpty(banner.HeadLine);
-			Assert.NotEmpty(banner.BodyText);
-			Assert.StartsWith("http://", banner.LinkUrl);
+			//Three in a row: a response left open holds its connection and a later request waits for it
+			for(int i = 0; i < 3; i++)
+			{
+				TextBanner banner = Receive<AdvertisingTextEventArgs>(h => Advertising.TextBannerReceived += h,
+					h => Advertising.TextBannerReceived -= h, Advertising.GetTextBannerAsync, 10000).Banner;
+				Assert.NotEmpty(banner.HeadLine);
+				Assert.NotEmpty(banner.BodyText);
+				Assert.StartsWith("http://", banner.LinkUrl);
+			}
 		}
 
 		[Fact]
 		public void AnImageBannerArrivesWithItsImageAndItsPixelIsFetched()
 		{
 			int pixels = PixelsFetched();
-			ImageBanner banner = Receive<AdvertisingImageEventArgs>(h => Advertising.ImageBannerReceived += h,
-				h => Advertising.ImageBannerReceived -= h, Advertising.GetImageBannerAsync, 10000).Banner;
+			ImageBanner banner = null;
+			for(int i = 0; i < 3; i++)
+			{
+				banner = Receive<AdvertisingImageEventArgs>(h => Advertising.ImageBannerReceived += h,
+					h => Advertising.ImageBannerReceived -= h, Advertising.GetImageBannerAsync, 10000).Banner;
+			}
 			Assert.Equal(new Size(120, 20), banner.Image.Size);
 			Assert.NotEmpty(banner.ActionText);
 			Assert.StartsWith("http://", banner.LinkUrl);
-			for(int i = 0; i < 50 && PixelsFetched() == pixels; i++)
+			for(int i = 0; i < 50 && PixelsFetched() < pixels + 3; i++)
 			{
 				Thread.Sleep(100);
 			}
-			Assert.Equal(pixels + 1, PixelsFetched());
+			Assert.Equal(pixels + 3, PixelsFetched());
 		}
 
 		[Fact]

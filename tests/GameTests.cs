@@ -20,7 +20,16 @@ namespace touch15.Tests
 			{
 				OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
 				OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+				RepaintedOnRelease = false;
 				OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+			}
+
+			public bool RepaintedOnRelease;
+
+			protected override void OnInvalidated(InvalidateEventArgs e)
+			{
+				RepaintedOnRelease = true;
+				base.OnInvalidated(e);
 			}
 		}
 
@@ -71,7 +80,8 @@ namespace touch15.Tests
 		public void DragPastHalfACellMovesTheTileAndTheLastMoveWins()
 		{
 			DragHost host = new DragHost();
-			host.Width = 240;
+			host.Size = new Size(240, 240);
+			host.CreateControl();
 			host.InitBoard();
 			int turns = 0, victories = 0;
 			host.Turn += delegate { turns++; };
@@ -80,6 +90,7 @@ namespace touch15.Tests
 			host.Drag(new Point(150, 200), new Point(170, 200));
 			Assert.Equal(0, turns);
 			Assert.Equal(new Point(3, 3), host.EmptyPlace);
+			Assert.True(host.RepaintedOnRelease);
 
 			host.Drag(new Point(150, 200), new Point(185, 200));
 			Assert.Equal(1, turns);

@@ -81,11 +81,13 @@ namespace Welriro
 			}
 
 			settings.Clear();
-			FileStream fs = new FileStream( path, FileMode.Open,
-				FileAccess.Read );
-
-			StreamReader sr = new StreamReader( fs );
-			string content = sr.ReadToEnd();
+			string content;
+			using ( FileStream fs = new FileStream( path, FileMode.Open,
+				FileAccess.Read ) )
+			using ( StreamReader sr = new StreamReader( fs ) )
+			{
+				content = sr.ReadToEnd();
+			}
 
 			// Lines are split on '\n' only. Values are trimmed, which removes a trailing '\r', but
 			// keys are not. Only the first '=' splits a line, so values may contain '='. A key
@@ -101,9 +103,6 @@ namespace Welriro
 					settings.Add( line.Substring( 0, index ), line.Substring( index + 1 ).Trim() );
 				}
 			}
-
-			sr.Close();
-			fs.Close();
 		}
 		#endregion
 	}

@@ -144,6 +144,12 @@ namespace Welriro
 
 		[DllImport( "coredll.dll" )]
 		private static extern IntPtr SelectObject( IntPtr hDC, IntPtr hObject );
+
+		[DllImport( "coredll.dll" )]
+		private static extern Int32 ReleaseDC( IntPtr hWnd, IntPtr hDC );
+
+		[DllImport( "coredll.dll" )]
+		private static extern bool DeleteObject( IntPtr hObject );
 		#endregion
 
 		#region Methods
@@ -299,6 +305,8 @@ namespace Welriro
 
 				SelectObject( hDC, hOrigFont );
 			}
+			ReleaseDC( control.Handle, hDC );
+			DeleteObject( hFont );
 			return size;
 		}
 

@@ -107,7 +107,11 @@ namespace Welriro.Advertising
 				XmlDocument doc = new XmlDocument();
 				// With no resolver, the response cannot pull in external DTDs or entities.
 				doc.XmlResolver = null;
-				doc.LoadXml( sr.ReadToEnd() );
+				using ( resp )
+				using ( sr )
+				{
+					doc.LoadXml( sr.ReadToEnd() );
+				}
 
 				XmlNodeList ads = doc.GetElementsByTagName( "ad" );
 				// An empty response fires no event and queues no tracking pixels.
@@ -153,12 +157,15 @@ namespace Welriro.Advertising
 		{
 			// If a drain is already running, the newly queued URLs are left for that loop to
 			// fetch.
-			if ( _trackingPixelsDownloading )
+			lock ( _trackingPixels )
 			{
-				return;
-			}
+				if ( _trackingPixelsDownloading )
+				{
+					return;
+				}
 
-			_trackingPixelsDownloading = true;
+				_trackingPixelsDownloading = true;
+			}
 
 			while ( _trackingPixels.Count > 0 )
 			{
@@ -221,7 +228,11 @@ namespace Welriro.Advertising
 
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
-				doc.LoadXml( sr.ReadToEnd() );
+				using ( resp )
+				using ( sr )
+				{
+					doc.LoadXml( sr.ReadToEnd() );
+				}
 
 				XmlNodeList ads = doc.GetElementsByTagName( "ad" );
 				if ( ads.Count == 0 )
@@ -240,8 +251,10 @@ namespace Welriro.Advertising
 				WebRequest wreq = WebRequest.Create( imgUrl );
 
 				using ( var iStream = wreq.GetResponse().GetResponseStream() )
+				using ( var image = new Bitmap( iStream ) )
 				{
-					banner.Image = new Bitmap( iStream );
+					// A copy, as a bitmap needs its stream for as long as it lives.
+					banner.Image = new Bitmap( image );
 				}
 
 				OnImageBannerReceived( new AdvertisingImageEventArgs( banner ) );

@@ -41,6 +41,10 @@ namespace touch15
 			{
 				_foreColor = value;
 				// All text is drawn with this brush, so it is rebuilt whenever the color changes.
+				if ( _textBrush != null )
+				{
+					_textBrush.Dispose();
+				}
 				_textBrush = new SolidBrush( _foreColor );
 			}
 		}
@@ -183,6 +187,18 @@ namespace touch15
 			{
 				return false;
 			}
+		}
+
+		protected override void Dispose( bool disposing )
+		{
+			if ( disposing )
+			{
+				_textBrush.Dispose();
+				_textFont.Dispose();
+				_smallTextfont.Dispose();
+			}
+
+			base.Dispose( disposing );
 		}
 
 		/// <summary>
