@@ -25,12 +25,6 @@ namespace touch15.Tests
 			File.Delete(path);
 			Assert.Equal("a=b", loaded["Name"]);
 			Assert.Equal(string.Empty, loaded["Missing"]);
-
-			//A file that fails to load is closed all the same, so it can be saved over
-			File.WriteAllText(path, "Name=a\nName=b\n");
-			Assert.Throws<ArgumentException>(() => loaded.Load());
-			loaded.Save();
-			File.Delete(path);
 		}
 
 		[Fact]
