@@ -11,7 +11,7 @@ test: stubs/libcoredll.so
 	stubs/run $(XVFB) dotnet test --no-build tests/touch15.Tests.csproj
 
 start: stubs/libcoredll.so
-	dotnet build 001_touch15/touch15.csproj
-	stubs/run $(XVFB) mono 001_touch15/bin/Debug/net48/touch15.exe
+	dotnet build touch15/touch15.csproj
+	stubs/run $(XVFB) mono touch15/bin/Debug/net48/touch15.exe
 
 .PHONY: test start
