@@ -197,8 +197,8 @@ namespace touch15.Game
 		//Generating Image to be drawn
 		private Bitmap CreateImage()
 		{
-			Bitmap postRear = new Bitmap(this.Width, this.Height);
-			using(Graphics g = Graphics.FromImage(postRear))
+			Bitmap image = new Bitmap(this.Width, this.Height);
+			using(Graphics g = Graphics.FromImage(image))
 			{
 				g.Clear(this.BackColor);
 				// Cells are squares of Width/4 on both axes. With Width 400, the tile at col 2,
@@ -226,7 +226,7 @@ namespace touch15.Game
 					}
 				}            
 			}
-			return postRear;
+			return image;
 		}
 
 		/// <summary>
