@@ -81,7 +81,7 @@ namespace Welriro
 				{ }
 
 				// The text after "fs" becomes the N precision, so "fs1" shows one decimal place.
-				string precision = format.Substring( 2 );
+				string precision = format.Substring( fileSizeFormat.Length );
 
 				if ( string.IsNullOrEmpty( precision ) )
 				{
